@@ -133,6 +133,8 @@ namespace CyvaLix.Blacklist
 
         public void ShowToast(string text)
         {
+            // The ToastsEnabled setting turns every toast off.
+            if (!BlacklistConfig.ToastsEnabled.Value) return;
             _toast = text;
             // A new toast replaces the current one and restarts the 6-second timer.
             _toastUntil = Time.unscaledTimeAsDouble + 6.0;
@@ -226,7 +228,17 @@ namespace CyvaLix.Blacklist
                 List<int> gone = new List<int>();
                 foreach (KeyValuePair<int, TargetState> kv in _states)
                     if (!live.Contains(kv.Key)) gone.Add(kv.Key);
-                for (int i = 0; i < gone.Count; i++) _states.Remove(gone[i]);
+                for (int i = 0; i < gone.Count; i++)
+                {
+                    TargetState st = _states[gone[i]];
+                    // A player who left while being kicked is reported once, as the state goes.
+                    if (st.Kicking)
+                    {
+                        ShowToast(st.Name + " 已被踢出大厅");
+                        SwAccess.EvidenceLine("[黑名单附属] " + st.Name + " 已离开大厅，踢出成功");
+                    }
+                    _states.Remove(gone[i]);
+                }
             }
         }
 
@@ -326,13 +338,11 @@ namespace CyvaLix.Blacklist
             // Kicking stays set but idle.
             if (!st.Kicking || !PhotonNetwork.IsMasterClient) return;
 
-            // Success is judged by the player's absence, checked before the retry timer so a
-            // departure is reported on the next poll.
+            // Success is judged by the player's absence, checked before the retry timer. A player
+            // who has left is no longer ticked: Poll reports the departure when it prunes the state.
             if (!GameKick.StillInRoom(p.ActorNumber))
             {
                 st.Kicking = false;
-                ShowToast(st.Name + " 已被踢出大厅");
-                SwAccess.EvidenceLine("[黑名单附属] " + st.Name + " 已离开大厅，踢出成功");
                 return;
             }
 
@@ -433,7 +443,7 @@ namespace CyvaLix.Blacklist
                 _states[actor] = st;
             }
             // Restarts the attempt count at 1 even if a kick is already in progress. The toast
-            // appears before success is confirmed; TickKicking reports the outcome.
+            // appears before success is confirmed; Poll and TickKicking report the outcome.
             BeginHostKick(p, st, "黑名单窗口手动踢出");
             ShowToast("已踢出 " + st.Name);
         }

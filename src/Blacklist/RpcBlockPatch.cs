@@ -130,7 +130,13 @@ namespace CyvaLix.Blacklist
         // 当前正在派发的 RPC 发送方 actorNumber（-1 表示未知）。
         [ThreadStatic] private static int _incomingRpcSender = -1;
 
-        private static void DispatchPrefix() { _incomingRpc = true; }
+        private static void DispatchPrefix(object[] __args)
+        {
+            _incomingRpc = true;
+            // The event being dispatched names its sender, which finds the cheater when the target
+            // view has no owner.
+            foreach (object arg in __args) if (arg is ExitGames.Client.Photon.EventData ev) _incomingRpcSender = ev.Sender;
+        }
 
         private static void DispatchPostfix() { _incomingRpc = false; _incomingRpcSender = -1; }
 

@@ -104,9 +104,14 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours) if (Live(mb)) mb.Call("Update");
             foreach (MonoBehaviour mb in behaviours) if (Live(mb)) mb.Call("LateUpdate");
 
+            // As in Unity, OnGUI runs for the input event first (clicks and typing land there),
+            // then for the repaint, which is what the screen shows.
             Imgui.BeginFrame();
             foreach (MonoBehaviour mb in behaviours) if (Live(mb)) mb.Call("OnGUI");
             bool ok = Imgui.EndFrame();
+            Imgui.BeginFrame();
+            foreach (MonoBehaviour mb in behaviours) if (Live(mb)) mb.Call("OnGUI");
+            Imgui.EndFrame();
             LastScreen = Imgui.Screen;
             Input.Pressed.Clear();
             return ok;
