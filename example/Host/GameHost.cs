@@ -150,6 +150,9 @@ namespace CyvaLix.Example
             return true;
         }
 
+        /// <summary>Wall-clock milliseconds that `wait` spends on each frame (the game runs at 10 frames a second).</summary>
+        public static int FrameMilliseconds { get; set; } = 100;
+
         /// <summary>Runs frames of 0.1 s for that many seconds of game time, at the game's pace.</summary>
         public static void Wait(double seconds)
         {
@@ -157,7 +160,7 @@ namespace CyvaLix.Example
             for (int i = 0; i < frames; i++)
             {
                 Frame();
-                Thread.Sleep(100);
+                Thread.Sleep(FrameMilliseconds);
             }
         }
 
