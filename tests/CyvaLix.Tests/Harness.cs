@@ -93,9 +93,7 @@ namespace CyvaLix.Tests
         // earlier game left in the plugin's statics is cleared first.
         private static void ForgetEarlierGames()
         {
-            FieldInfo busy = typeof(NetworkBlacklist).GetField("_busy", BindingFlags.NonPublic | BindingFlags.Static);
-            Stopwatch sw = Stopwatch.StartNew();
-            while ((int)busy.GetValue(null) != 0 && sw.Elapsed < TimeSpan.FromSeconds(20)) Thread.Sleep(10);
+            WaitForNoDownload();
             NetworkBlacklist.Entries.Clear();
             NetworkBlacklist.Pardons.Clear();
             NetworkBlacklist.Admins.Clear();
@@ -106,6 +104,14 @@ namespace CyvaLix.Tests
             NetworkBlacklist.LastRefresh = DateTime.MinValue;
             ((IDictionary)typeof(AntiGriefDetector).GetField("_lastHit", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             typeof(AntiGriefDetector).GetField("_diagRpcCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+        }
+
+        /// <summary>A sync asked for while a download runs is dropped, so tests wait for it to end.</summary>
+        public static void WaitForNoDownload()
+        {
+            FieldInfo busy = typeof(NetworkBlacklist).GetField("_busy", BindingFlags.NonPublic | BindingFlags.Static);
+            Stopwatch sw = Stopwatch.StartNew();
+            while ((int)busy.GetValue(null) != 0 && sw.Elapsed < TimeSpan.FromSeconds(20)) Thread.Sleep(10);
         }
 
         private sealed class LogWriter : TextWriter
@@ -152,7 +158,7 @@ namespace CyvaLix.Tests
             }
         }
 
-        public void Dispose() { _http.Stop(); _http.Close(); }
+        public void Dispose() { if (_http.IsListening) _http.Close(); }
     }
 
     /// <summary>The host example run as its own process, for games with the other plugins loaded.</summary>
