@@ -46,6 +46,9 @@ namespace CyvaLix.Tests
             Console.SetOut(TextWriter.Synchronized(new LogWriter(_log)));
             _host = new GameHost();
             _host.Start(Dir, false, false);
+            // The downloads begun at start end before the test goes on, so their result toast
+            // comes first.
+            WaitForNoDownload();
             return this;
         }
 
