@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CyvaLix.Blacklist;
 using Xunit;
 
@@ -91,6 +92,21 @@ namespace CyvaLix.Tests
                 Assert.True(NetworkBlacklist.IsNetworkBanned(Banned));
                 Assert.True(NetworkBlacklist.IsNetworkBanned("steam:" + Pardoned));
                 Assert.False(NetworkBlacklist.IsPardoned(Pardoned));
+            }
+        }
+
+        [Fact]
+        public void TheManagerSyncsAgainEveryRefreshMinutesOfAtLeastOne()
+        {
+            using (Game game = new Game("[Network]\nRefreshMinutes = 0\n").Start())
+            {
+                const string failed = "网络黑名单下载失败 \\[http://127.0.0.1:1/";
+                game.Run("wait 59");
+                Game.WaitForNoDownload();
+                int before = Regex.Matches(game.Log, failed).Count;
+                game.Run("wait 2");
+                Game.WaitForNoDownload();
+                Assert.Equal(before + 1, Regex.Matches(game.Log, failed).Count);
             }
         }
 
