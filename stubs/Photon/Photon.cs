@@ -55,7 +55,6 @@ namespace Photon.Realtime
     public class FriendInfo
     {
         public string UserId { get; set; }
-        public bool IsOnline { get; set; }
     }
 
     public interface IInRoomCallbacks
@@ -105,8 +104,6 @@ namespace Photon.Realtime
             Photon.Pun.PhotonServer.SetProperties(Photon.Pun.PhotonNetwork.LocalPlayer.ActorNumber, this, propertiesToSet);
             return true;
         }
-
-        public override string ToString() { return "#" + ActorNumber + " '" + NickName + "'"; }
     }
 
     public class Room
@@ -117,7 +114,6 @@ namespace Photon.Realtime
 
         public string Name { get; }
         public int MasterClientId { get; internal set; }
-        public int PlayerCount { get { return Players.Count; } }
 
         /// <summary>With findMaster, actor number 0 stands for the master client.</summary>
         public Player GetPlayer(int id, bool findMaster = false)
@@ -225,13 +221,8 @@ namespace Photon.Pun
         }
     }
 
-    public class MonoBehaviourPun : MonoBehaviour
-    {
-        public PhotonView photonView { get { return GetComponent<PhotonView>(); } }
-    }
-
     /// <summary>Registers itself for callbacks while enabled.</summary>
-    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IInRoomCallbacks, IMatchmakingCallbacks
+    public class MonoBehaviourPunCallbacks : MonoBehaviour, IInRoomCallbacks, IMatchmakingCallbacks
     {
         public virtual void OnEnable() { PhotonNetwork.AddCallbackTarget(this); }
         public virtual void OnDisable() { PhotonNetwork.RemoveCallbackTarget(this); }

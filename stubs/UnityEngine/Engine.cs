@@ -21,12 +21,8 @@ namespace UnityEngine
         private static double _now;
 
         public static int frameCount { get; private set; }
-        public static float deltaTime { get { return FrameSeconds; } }
-        public static float unscaledDeltaTime { get { return FrameSeconds; } }
-        public static float time { get { return (float)_now; } }
         public static float unscaledTime { get { return (float)_now; } }
         public static double unscaledTimeAsDouble { get { return _now; } }
-        public static float realtimeSinceStartup { get { return (float)_now; } }
         public static double realtimeSinceStartupAsDouble { get { return _now; } }
 
         internal static void Advance() { _now += FrameSeconds; frameCount++; }
@@ -45,14 +41,11 @@ namespace UnityEngine
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Min(float a, float b) { return a < b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
-        public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
     }
 
     public static class Application

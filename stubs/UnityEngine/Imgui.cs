@@ -46,12 +46,10 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private readonly Color[] _pixels;
-        public int width { get; }
-        public int height { get; }
+        private readonly int _width;
 
-        public Texture2D(int width, int height) { this.width = width; this.height = height; _pixels = new Color[width * height]; }
-        public void SetPixel(int x, int y, Color color) { _pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return _pixels[y * width + x]; }
+        public Texture2D(int width, int height) { _width = width; _pixels = new Color[width * height]; }
+        public void SetPixel(int x, int y, Color color) { _pixels[y * _width + x] = color; }
         public void Apply() { }
     }
 
@@ -116,7 +114,6 @@ namespace UnityEngine
     public class GUIContent
     {
         public string text { get; set; }
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
     }
 

@@ -63,8 +63,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-
         // Like Unity, only objects on active game objects are found.
         public static Object[] FindObjectsOfType(Type type)
         {
@@ -88,8 +86,6 @@ namespace UnityEngine
         internal int sceneHandle = Scene.ActiveHandle;
         private bool _active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -99,7 +95,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return _active; } }
         public bool activeInHierarchy { get { return _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         public Scene scene { get { return new Scene(destroyed ? 0 : sceneHandle); } }
@@ -167,7 +162,6 @@ namespace UnityEngine
     {
         private readonly List<Transform> _children = new List<Transform>();
         public Transform parent { get; private set; }
-        public int childCount { get { return _children.Count; } }
 
         public void SetParent(Transform newParent)
         {
@@ -292,6 +286,5 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { _handle = handle; }
 
         public bool IsValid() { return _handle != 0; }
-        public string name { get { return _handle == DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : _handle == ActiveHandle ? "Game" : ""; } }
     }
 }
