@@ -157,18 +157,19 @@ namespace CyvaLix.Blacklist
             BlacklistFile f = new BlacklistFile();
             if (string.IsNullOrEmpty(s)) return f;
             // The reader is lenient: only the first "entries" key is used, read from its '[' to
-            // the next ']'. Every other key is ignored.
+            // the first ']' between objects, so a ']' inside a quoted value doesn't end it. Every
+            // other key is ignored.
             int at = s.IndexOf("\"entries\"", StringComparison.Ordinal);
             if (at < 0) return f;
             int br = s.IndexOf('[', at);
-            int end = s.IndexOf(']', br < 0 ? at : br);
-            if (br < 0 || end < 0 || end <= br) return f;
+            int end = s.Length;
+            if (br < 0) return f;
 
             int p = br + 1;
             while (p < end)
             {
                 SkipWs(s, ref p);
-                if (p >= end) break;
+                if (p >= end || s[p] == ']') break;
                 // Stray characters between objects are skipped one at a time.
                 if (s[p] != '{') { p++; continue; }
                 p++;
@@ -246,7 +247,7 @@ namespace CyvaLix.Blacklist
                 string canon = id.Length > 0 ? PlayerIdentity.CanonicalId(id) : "";
                 string platform = canon.Length > 0 ? PlayerIdentity.PlatformOf(canon) : "";
                 // Matches by canonical id first, then by case-insensitive name regardless of
-                // MatchByName. A same-name entry found this way takes the new id.
+                // MatchByName. A same-name entry found this way takes the new id when it has none.
                 BlacklistEntry existing = FindLocked(canon, name);
                 if (existing != null)
                 {
@@ -297,7 +298,7 @@ namespace CyvaLix.Blacklist
                     if (string.Equals(PlayerIdentity.CanonicalId(e.id), id, StringComparison.Ordinal)) return e;
             if (!string.IsNullOrEmpty(name))
                 foreach (BlacklistEntry e in _data.entries)
-                    if (string.Equals(e.name, name, StringComparison.OrdinalIgnoreCase)) return e;
+                    if (string.Equals(e.name, name, StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(e.id))) return e;
             return null;
         }
 

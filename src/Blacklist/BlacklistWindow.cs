@@ -77,11 +77,10 @@ namespace CyvaLix.Blacklist
                 var lp = Photon.Pun.PhotonNetwork.LocalPlayer;
                 if (lp == null) return;
                 string cid = PlayerIdentity.CanonicalId(lp.UserId);
-                string platform = PlayerIdentity.PlatformOf(lp.UserId);
                 string nick = string.IsNullOrEmpty(lp.NickName) ? "(无名)" : lp.NickName;
                 GUILayout.BeginHorizontal();
                 GUILayout.Label(
-                    "我的身份: " + nick + " [" + platform + ":" + cid + "]",
+                    "我的身份: " + nick + " [" + cid + "]",
                     Ui.Header, GUILayout.Width(520));
                 if (UnityEngine.GUILayout.Button("复制身份ID", Ui.Button, GUILayout.Width(110)))
                 {

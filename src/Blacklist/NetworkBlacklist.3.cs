@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -200,8 +201,8 @@ namespace CyvaLix.Blacklist
 
         /// <summary>
         /// Returns the text between the first '[' after the first quoted key and its matching ']'.
-        /// Example: "admins":["a","b"] gives "a","b". Brackets are counted without regard to
-        /// quoting. It returns null if the key, the '[' or the closing ']' is missing. length is
+        /// Example: "admins":["a","b"] gives "a","b". Brackets inside quoted strings are not
+        /// counted. It returns null if the key, the '[' or the closing ']' is missing. length is
         /// always 0.
         /// </summary>
         private static string ExtractArray(string text, string key, out int length)
@@ -212,10 +213,13 @@ namespace CyvaLix.Blacklist
             int arrStart = text.IndexOf('[', ki);
             if (arrStart < 0) return null;
             int depth = 0, arrEnd = -1;
+            bool quoted = false;
             for (int i = arrStart; i < text.Length; i++)
             {
                 char c = text[i];
-                if (c == '[') depth++;
+                if (quoted) { if (c == '\\') i++; else if (c == '"') quoted = false; }
+                else if (c == '"') quoted = true;
+                else if (c == '[') depth++;
                 else if (c == ']') { depth--; if (depth == 0) { arrEnd = i; break; } }
             }
             if (arrEnd < 0) return null;
@@ -245,7 +249,7 @@ namespace CyvaLix.Blacklist
 
         /// <summary>
         /// Calls onObject with the inner text of each top-level {...} in the array, braces removed.
-        /// An unclosed final object ends the scan.
+        /// Braces inside quoted strings are not counted. An unclosed final object ends the scan.
         /// </summary>
         private static void ParseArrayObjects(string text, string key, Action<string> onObject)
         {
@@ -258,10 +262,13 @@ namespace CyvaLix.Blacklist
                 int os = arrBody.IndexOf('{', p);
                 if (os < 0) break;
                 int d = 0, oe = -1;
+                bool quoted = false;
                 for (int i = os; i < arrBody.Length; i++)
                 {
                     char c = arrBody[i];
-                    if (c == '{') d++;
+                    if (quoted) { if (c == '\\') i++; else if (c == '"') quoted = false; }
+                    else if (c == '"') quoted = true;
+                    else if (c == '{') d++;
                     else if (c == '}') { d--; if (d == 0) { oe = i; break; } }
                 }
                 if (oe < 0) break;
@@ -340,8 +347,8 @@ namespace CyvaLix.Blacklist
             string normalized = PlayerIdentity.CanonicalId(steamId).Trim();
             lock (Gate)
             {
-                // A live pardon wins over any matching entry. The pardon lookup uses the raw ID,
-                // not the canonical form.
+                // A live pardon wins over any matching entry. Pardons are matched in canonical form
+                // too.
                 if (IsPardonedLocked(steamId)) return false;
                 foreach (NetEntry e in Entries)
                 {
@@ -372,12 +379,12 @@ namespace CyvaLix.Blacklist
         {
             foreach (Pardon p in Pardons)
             {
-                if (!string.Equals(p.id.Trim(), steamId.Trim(), StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(PlayerIdentity.CanonicalId(p.id.Trim()), PlayerIdentity.CanonicalId(steamId.Trim()), StringComparison.OrdinalIgnoreCase))
                     continue;
                 DateTime until;
-                // An unparseable or past "until" gives no exemption. It is parsed with the current
-                // culture and compared to local time.
-                if (DateTime.TryParse(p.until, out until) && DateTime.Now < until)
+                // An unparseable or past "until" gives no exemption. It is parsed with the
+                // invariant culture, as the list writes it, and compared to local time.
+                if (DateTime.TryParse(p.until, CultureInfo.InvariantCulture, DateTimeStyles.None, out until) && DateTime.Now < until)
                     return true; // 赦免宽限期内，不拉黑
             }
             return false;

@@ -174,10 +174,10 @@ namespace CyvaLix.Blacklist
             try
             {
                 // Only the master client may broadcast; the marker is set on the first player
-                // whose UserId matches.
+                // whose UserId matches, and whose name matches too when there is no UserId.
                 if (!PhotonNetwork.InRoom || !PhotonNetwork.IsMasterClient) return;
                 foreach (var p in PhotonNetwork.PlayerList)
-                    if ((p.UserId ?? "") == userId)
+                    if ((p.UserId ?? "") == userId && (userId != "" || SwAccess.SanitizeName(p.NickName) == name))
                     {
                         var ht = new Hashtable { ["swcn_kick"] = reason };
                         p.SetCustomProperties(ht);

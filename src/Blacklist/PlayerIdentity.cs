@@ -61,9 +61,10 @@ namespace CyvaLix.Blacklist
         public static string Describe(string name, string userId)
         {
             string platform = PlatformOf(userId);
-            string cid = string.IsNullOrEmpty(userId) ? "未知" : CanonicalId(userId);
+            // The canonical id already starts with its platform.
+            string cid = string.IsNullOrEmpty(userId) ? platform + ":未知" : CanonicalId(userId);
             string display = string.IsNullOrEmpty(name) ? "(无名)" : name;
-            return display + " [" + platform + ":" + cid + "]";
+            return display + " [" + cid + "]";
         }
 
         /// <summary>Photon 玩家对象 → 身份字符串，自动带上 UserId。</summary>

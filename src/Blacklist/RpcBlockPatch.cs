@@ -167,12 +167,13 @@ namespace CyvaLix.Blacklist
                     Plugin.Log.LogWarning("[RpcBlock] 已在主机端拦截恶意 RPC: " + name + " (" + disp + ")");
                     if (BlacklistManager.Instance != null)
                         BlacklistManager.Instance.ShowToast("已拦截恶意指令：" + disp);
-                    // pv.Owner 为空时，用记录的发送方 actorNumber 反查玩家
+                    // pv.Owner 为空或为本机时，用记录的发送方 actorNumber 反查玩家
                     if (Photon.Pun.PhotonNetwork.IsMasterClient && Photon.Pun.PhotonNetwork.CurrentRoom != null)
                     {
                         var cheater = pv != null ? pv.Owner : null;
-                        // Falls back to the recorded actor only when the view has no owner.
-                        if (cheater == null && _incomingRpcSender > 0)
+                        // Falls back to the recorded actor when the view has no owner or is this
+                        // client's own, the target rather than the sender.
+                        if ((cheater == null || cheater.IsLocal) && _incomingRpcSender > 0)
                             cheater = Photon.Pun.PhotonNetwork.CurrentRoom.GetPlayer(_incomingRpcSender);
                         Plugin.Log.LogWarning("[RpcBlock] cheater=" + (cheater != null ? PlayerIdentity.Describe(cheater) : "null") + " pv=" + (pv != null) + " sender=" + _incomingRpcSender);
                         {

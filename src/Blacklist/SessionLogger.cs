@@ -49,7 +49,7 @@ namespace CyvaLix.Blacklist
         {
             // OnPlayerLeftRoom parses this exact pattern back. If the two patterns differ, every
             // stay prints as "?".
-            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         public static void Log(string msg)
@@ -83,13 +83,12 @@ namespace CyvaLix.Blacklist
                 return;
             }
 
-            var platform = PlayerIdentity.PlatformOf(p.UserId);
             var canonicalId = PlayerIdentity.CanonicalId(p.UserId);
             var uid = string.IsNullOrEmpty(p.UserId) ? "(无)" : p.UserId;
             var nick = string.IsNullOrEmpty(p.NickName) ? "(无名)" : p.NickName;
 
             var line = "[行为] " + Now() + " " + nick +
-                       " <" + platform + ":" + canonicalId + "> (游戏ID=" + uid + ", actor=" +
+                       " <" + canonicalId + "> (游戏ID=" + uid + ", actor=" +
                        p.ActorNumber + ") " + action;
             try
             {
@@ -153,11 +152,10 @@ namespace CyvaLix.Blacklist
             // Removing an actor that has no entry does nothing.
             _players.Remove(otherPlayer.ActorNumber);
 
-            var platform = PlayerIdentity.PlatformOf(otherPlayer.UserId);
             var canonicalId = PlayerIdentity.CanonicalId(otherPlayer.UserId);
             var uid = string.IsNullOrEmpty(otherPlayer.UserId) ? "(无)" : otherPlayer.UserId;
             var nick = string.IsNullOrEmpty(otherPlayer.NickName) ? "(无名)" : otherPlayer.NickName;
-            Log("玩家离开: " + nick + " <" + platform + ":" + canonicalId + "> (游戏ID=" + uid +
+            Log("玩家离开: " + nick + " <" + canonicalId + "> (游戏ID=" + uid +
                 ", actor=" + otherPlayer.ActorNumber + ") 加入于 " + joinTime + " 停留 " + stay);
         }
 
@@ -190,7 +188,7 @@ namespace CyvaLix.Blacklist
             // local.
             var role = p.IsLocal ? "（本机）" : (p.IsMasterClient ? "（主机）" : "");
             var uid = string.IsNullOrEmpty(p.UserId) ? "(无)" : p.UserId;
-            Log(tag + ": " + name + " <" + platform + ":" + canonicalId + "> (游戏ID=" + uid +
+            Log(tag + ": " + name + " <" + canonicalId + "> (游戏ID=" + uid +
                 ", actor=" + p.ActorNumber + ")" + role);
         }
     }

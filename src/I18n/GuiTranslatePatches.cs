@@ -482,7 +482,6 @@ namespace CyvaLix.I18n
                 {
                     RebuildComponentCache();
                 }
-                _nextCacheRebuild = Time.unscaledTime + 2f;
 
                 if (_cachedComps == null || _cachedComps.Length == 0) return;
 
@@ -645,6 +644,7 @@ namespace CyvaLix.I18n
                 if (_uiTextType != null) all.AddRange(root.GetComponentsInChildren(_uiTextType, true));
             }
             _cachedComps = all.ToArray();
+            _nextCacheRebuild = Time.unscaledTime + 2f;
         }
 
         /// <summary>

@@ -804,6 +804,9 @@ namespace CyvaLix.I18n
             // would copy "mod-friendly" through in English.
             Add(@"^Summit Watch · mod-friendly \(Ctrl\+0\)$", m => "峰会监视 · 模组友好（Ctrl+0）");
             Add(@"^Summit Watch · (.+) \(Ctrl\+0\)$", m => "峰会监视 · " + m.Groups[1].Value + "（Ctrl+0）");
+            // Must come before the next rule, whose "(.+)" would take "X's body" as the name.
+            Add(@"^(.+)'s body moved impossibly fast next to you: it can't touch you now$",
+                m => m.Groups[1].Value + " 的身体在你身边异常快速移动：已暂时阻止其与你交互");
             Add(@"^(.+) moved impossibly fast next to you: it can't touch you now$",
                 m => m.Groups[1].Value + " 在你身边异常快速移动：已暂时阻止其与你交互");
             Add(@"^(.+) is flight-locked: pulled down on every takeoff$",
@@ -822,8 +825,6 @@ namespace CyvaLix.I18n
             Add(@"^(.+) kept rejoining: kicked automatically$",
                 m => m.Groups[1].Value + " 反复加入：已自动踢出");
             Add(@"^blocked\s+(.+?)\s*from kicking you$", m => "已阻止 " + m.Groups[1].Value + " 踢你");
-            Add(@"^(.+)'s body moved impossibly fast next to you: it can't touch you now$",
-                m => m.Groups[1].Value + " 的身体在你身边异常快速移动：已暂时阻止其与你交互");
             Add(@"^(.+)'s body moved impossibly fast next to you$",
                 m => m.Groups[1].Value + " 的身体在你身边异常快速移动：已暂时阻止其与你交互");
             Add(@"^Flight lock: pulled down on every takeoff \(caught flying repeatedly\)\.$",
@@ -1000,7 +1001,7 @@ namespace CyvaLix.I18n
             Add(@"^\(your own action, only a warning: nothing was blocked\)$",
                 m => "（你自己的操作，仅警告：未拦截任何内容）");
             // From here several patterns lack "^" or "$", so they match when the phrase appears
-            // anywhere in the text.
+            // anywhere in the text; Translate keeps the text around it.
             Add(@"Lobby protected: host (.+?) runs Peak Sentinel",
                 m => "大厅已保护：主机 " + m.Groups[1].Value + " 运行 Peak 哨兵");
             Add(@"you are the host: the lobby is protected by your Peak Sentinel",
@@ -1093,9 +1094,10 @@ namespace CyvaLix.I18n
                 {
                     string r = rule.Ev(m);
                     // A null result means the rule declined, as the detector-name rule does for
-                    // unknown names. Matching then continues with the next rule.
+                    // unknown names. Matching then continues with the next rule. Text around a
+                    // match of an unanchored pattern is kept as it is.
                     if (r != null)
-                        return r;
+                        return text.Substring(0, m.Index) + r + text.Substring(m.Index + m.Length);
                 }
                 catch
                 {
@@ -1213,6 +1215,8 @@ namespace CyvaLix.I18n
                 case "appeared next to them":
                 case "next to them":
                     return "出现在身旁";
+                case "appeared out of nothing":
+                    return "凭空出现";
                 case "out of nothing":
                     return "出现";
                 default:

@@ -22,12 +22,16 @@ namespace CyvaLix.Tests
                 string output = game.Run("rpc 2 RPCA_Die 1");
                 Assert.Contains("[RpcBlock] 已在主机端拦截恶意 RPC: RPCA_Die (强制死亡)", output);
                 Assert.Contains("[拉黑广播] 已设置拉黑属性给 Mallory", output);
+                Assert.Contains("[RpcBlock] 已自动拉黑并踢出: Mallory actor=2", output);
                 Assert.Equal("恶意击杀：强制他人死亡", Entry("76561198000000002").note);
                 Assert.Equal("恶意击杀：强制他人死亡", mallory.CustomProperties["swcn_kick"]);
 
                 output = game.Run("players");
                 Assert.Contains("actor=1(本机) 昵称=Player id=76561198000000001 主机=是 在房间=是 静音=否 隐藏=否 角色=alive", output);
                 Assert.Contains("actor=2 昵称=Mallory id=76561198000000002 主机=否 在房间=否", output);
+
+                game.Run("join 3 - Ann", "join 4 - Zoe", "rpc 4 RPCA_Die 1");
+                Assert.Null(PhotonNetwork.CurrentRoom.GetPlayer(3).CustomProperties["swcn_kick"]);
             }
         }
 

@@ -17,11 +17,13 @@ namespace CyvaLix.Tests
         {
             using (Game game = new Game().Start())
             {
+                BlacklistEntry e;
+                BlacklistStore.Add("76561198000000003", "Carl]", "", out e);
                 game.Run("room r1 host", "join 2 76561198000000002 Bob", "key F8", "click 加入黑名单");
                 Assert.Contains("{\"id\":\"steam:76561198000000002\",\"name\":\"Bob\",\"platform\":\"steam\",\"note\":\"面板手动加入\"", File.ReadAllText(game.ListPath));
 
                 game.Restart();
-                Assert.Contains("黑名单加载完成：1 条记录。", game.Log);
+                Assert.Contains("黑名单加载完成：2 条记录。", game.Log);
                 Assert.Contains("API.IsLocalBanned(76561198000000002, ) = True", game.Run("api 76561198000000002"));
             }
         }
@@ -43,6 +45,9 @@ namespace CyvaLix.Tests
                 Assert.Equal(2, BlacklistStore.Entries.Count);
                 Assert.Equal("Bobby", e.name);
                 Assert.Equal("again", e.note);
+
+                Assert.True(BlacklistStore.Add("76561198000000004", "BOBBY", "", out e));
+                Assert.True(Listed("76561198000000002", null));
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -80,16 +81,20 @@ namespace CyvaLix.Tests
             {
                 File.WriteAllText(game.CachePath, "{\"entries\":[{\"id\":\"steam:" + Banned + "\",\"name\":\"E\\\"ve\\nX\",\"reason\": \"r\"},{\"id\":\"" + Pardoned + "\"}],"
                     + " \"admins\": [\"ADMIN1\", \"a2\"],"
-                    + " \"pardons\": [{\"id\":\"" + Pardoned + "\", \"until\":\"2000-01-01\", \"strikes\": 3}, {\"id\":\"x\",\"strikes\":-2}]}");
+                    + " \"pardons\": [{\"id\":\"" + Pardoned + "\", \"until\":\"2000-01-01\", \"strikes\": 3}, {\"id\":\"x\",\"strikes\":-2},"
+                    + " {\"id\":\"steam:" + Banned + "\", \"until\":\"2099-01-01\"}]}");
                 game.Start();
                 NetEntry[] entries = NetworkBlacklist.Entries.ToArray();
                 Assert.Equal("E\"ve\nX", entries[0].name);
                 Assert.Equal("r", entries[0].reason);
                 Assert.Equal("", entries[1].name);
-                Assert.Equal(new[] { 3, -2 }, NetworkBlacklist.Pardons.Select(p => p.strikes));
+                Assert.Equal(new[] { 3, -2, 0 }, NetworkBlacklist.Pardons.Select(p => p.strikes));
                 Assert.Equal("", NetworkBlacklist.Pardons[1].until);
                 Assert.True(NetworkBlacklist.IsLocalAdmin("admin1"));
-                Assert.True(NetworkBlacklist.IsNetworkBanned(Banned));
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                try { Assert.False(NetworkBlacklist.IsNetworkBanned(Banned)); }
+                finally { CultureInfo.CurrentCulture = culture; }
                 Assert.True(NetworkBlacklist.IsNetworkBanned("steam:" + Pardoned));
                 Assert.False(NetworkBlacklist.IsPardoned(Pardoned));
             }

@@ -19,14 +19,14 @@ namespace CyvaLix.Tests
             {
                 string output = game.Run("me 76561198000000009 Zed", "room r1 guest");
                 Assert.Contains("===== 进房成功 room=r1 =====", output);
-                Assert.Contains("已在房间: Host <steam:steam:76561190000000001> (游戏ID=76561190000000001, actor=1)（主机）", output);
-                Assert.Contains("已在房间: Zed <steam:steam:76561198000000009> (游戏ID=76561198000000009, actor=2)（本机）", output);
-                Assert.Contains("本机身份: Zed [steam:steam:76561198000000009] actor=2 平台=steam", output);
+                Assert.Contains("已在房间: Host <steam:76561190000000001> (游戏ID=76561190000000001, actor=1)（主机）", output);
+                Assert.Contains("已在房间: Zed <steam:76561198000000009> (游戏ID=76561198000000009, actor=2)（本机）", output);
+                Assert.Contains("本机身份: Zed [steam:76561198000000009] actor=2 平台=steam", output);
 
                 output = game.Run("join 3 - Bob", "leave 3", "leave 1", "exit");
-                Assert.Contains("玩家加入: Bob <unknown:unknown> (游戏ID=(无), actor=3)", output);
-                Assert.Matches(@"玩家离开: Bob <unknown:unknown> \(游戏ID=\(无\), actor=3\) 加入于 \d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} 停留 \d\d:\d\d:\d\d", output);
-                Assert.Contains("主机切换 → Zed [steam:steam:76561198000000009]", output);
+                Assert.Contains("玩家加入: Bob <unknown> (游戏ID=(无), actor=3)", output);
+                Assert.Matches(@"玩家离开: Bob <unknown> \(游戏ID=\(无\), actor=3\) 加入于 \d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} 停留 \d\d:\d\d:\d\d", output);
+                Assert.Contains("主机切换 → Zed [steam:76561198000000009]", output);
                 Assert.Contains("----- 离开房间 -----", output);
             }
         }
@@ -39,6 +39,8 @@ namespace CyvaLix.Tests
             Assert.Equal("Ann 请求踢出 Bob（按 F6 回应）", L10n.T("Ann asks to kick Bob (F6 to answer)"));
             Assert.Equal("Ann 请求踢出 Bob（无证据）", L10n.T("Ann asks to kick Bob (no evidence)"));
             Assert.Equal("踢出", L10n.T("Kick"));
+            Assert.Equal("已解除封禁（Bob)", L10n.T("unbanned (Bob)"));
+            Assert.Equal("flew 40 m （你自己的操作，仅警告：未拦截任何内容）", L10n.T("flew 40 m (your own action, only a warning; nothing was blocked)"));
             Assert.Equal("Nothing known here", L10n.T("Nothing known here"));
         }
 
