@@ -43,9 +43,8 @@ namespace CyvaLix
         /// <summary>判断 SteamID 是否在本地黑名单中。</summary>
         public static bool IsLocalBanned(string steamId, string name = null)
         {
-            BlacklistEntry e;
             // The matched entry is discarded; callers only get the yes/no result.
-            return BlacklistStore.IsListed(steamId, name, out e);
+            return BlacklistStore.IsListed(steamId, name, out _);
         }
 
         /// <summary>判断 SteamID 是否在网络或本地黑名单中。</summary>

@@ -59,8 +59,7 @@ namespace CyvaLix.Blacklist
             try
             {
                 // Any failure while listing assemblies is swallowed and counts as not found.
-                var assemblies = AppDomain.CurrentDomain.GetAssemblies();
-                foreach (var asm in assemblies)
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                     if (asm.GetName().Name == "PeakSentinel") return true;
             }
             catch { }
@@ -121,7 +120,7 @@ namespace CyvaLix.Blacklist
             public  void OnJoinRandomFailed(short returnCode, string message) { }
             public  void OnCreatedRoom() { }
             public  void OnLeftRoom() { }
-            public  void OnFriendListUpdate(System.Collections.Generic.List<FriendInfo> friendList) { }
+            public  void OnFriendListUpdate(List<FriendInfo> friendList) { }
             // 拉黑属性在 OnEvent 中处理（需要知道属性由谁设置）
             public void OnPlayerPropertiesUpdate(Photon.Realtime.Player target, Hashtable changedProps) { }
         }
@@ -226,7 +225,7 @@ namespace CyvaLix.Blacklist
         private static void HandleCheater(Photon.Realtime.Player sender, string reason, string rpcName) {
             string fn = SwAccess.SanitizeName(sender.NickName);
             string uid = sender.UserId ?? "";
-            Plugin.Log.LogWarning($"[恶意RPC] 检测到 " + fn + " (actor " + sender.ActorNumber + ") 发送 " + rpcName + " —— " + reason);
+            Plugin.Log.LogWarning("[恶意RPC] 检测到 " + fn + " (actor " + sender.ActorNumber + ") 发送 " + rpcName + " —— " + reason);
             // The entry is stored before the kick is tried, so it is kept even if the kick throws.
             BlacklistStore.Add(uid, fn, reason, out _);
             try { SwAccess.EvidenceLine("[" + rpcName + "] " + reason + " — " + fn); } catch { }

@@ -19,7 +19,7 @@ namespace CyvaLix.Blacklist
             this.name = (name ?? "").Trim();
             this.note = note ?? "";
             this.platform = PlayerIdentity.PlatformOf(this.id);
-            this.added = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            this.added = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         public string DisplayName => string.IsNullOrEmpty(name) ? "(未记录名称)" : name;

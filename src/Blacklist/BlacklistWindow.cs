@@ -82,7 +82,7 @@ namespace CyvaLix.Blacklist
                 GUILayout.Label(
                     "我的身份: " + nick + " [" + cid + "]",
                     Ui.Header, GUILayout.Width(520));
-                if (UnityEngine.GUILayout.Button("复制身份ID", Ui.Button, GUILayout.Width(110)))
+                if (GUILayout.Button("复制身份ID", Ui.Button, GUILayout.Width(110)))
                 {
                     GUIUtility.systemCopyBuffer = cid;
                     _mgr.ShowToast("已复制: " + cid);
@@ -106,12 +106,12 @@ namespace CyvaLix.Blacklist
 
             GUILayout.BeginHorizontal();
             ClientBlockAction act = BlacklistConfig.ClientAction.Value;
-            if (UnityEngine.GUILayout.Button("非主机时：" + BlacklistConfig.Label(act),
+            if (GUILayout.Button("非主机时：" + BlacklistConfig.Label(act),
                     Ui.Button, GUILayout.Width(220)))
             {
                 // 在 ClientBlockAction 的各个选项之间循环切换
-                var vals = (ClientBlockAction[])System.Enum.GetValues(typeof(ClientBlockAction));
-                int idx = System.Array.IndexOf(vals, act);
+                var vals = (ClientBlockAction[])Enum.GetValues(typeof(ClientBlockAction));
+                int idx = Array.IndexOf(vals, act);
                 // Cycles to the next enum value and wraps: with three values, index 2 goes to 0.
                 // An unknown value gives IndexOf -1, which becomes the first value.
                 BlacklistConfig.ClientAction.Value = vals[(idx + 1) % vals.Length];
@@ -127,12 +127,12 @@ namespace CyvaLix.Blacklist
 
             GUILayout.BeginHorizontal();
             GUILayout.FlexibleSpace();
-            if (UnityEngine.GUILayout.Button("重载名单", Ui.Button, GUILayout.Width(90)))
+            if (GUILayout.Button("重载名单", Ui.Button, GUILayout.Width(90)))
             {
                 BlacklistStore.Reload();
                 _mgr.ShowToast("黑名单已重新加载");
             }
-            if (UnityEngine.GUILayout.Button("打开文件", Ui.Button, GUILayout.Width(90)))
+            if (GUILayout.Button("打开文件", Ui.Button, GUILayout.Width(90)))
             {
                 try
                 {
@@ -146,7 +146,7 @@ namespace CyvaLix.Blacklist
         private static void ConfigToggle(ConfigEntry<bool> entry, string label, float width)
         {
             bool cur = entry.Value;
-            bool next = UnityEngine.GUILayout.Toggle(cur, label, Ui.Toggle, GUILayout.Width(width));
+            bool next = GUILayout.Toggle(cur, label, Ui.Toggle, GUILayout.Width(width));
             // The entry is assigned only when the user flips it, so a repaint never writes the
             // config.
             if (next != cur) entry.Value = next;
@@ -459,8 +459,7 @@ namespace CyvaLix.Blacklist
                         return;
                     }
                 }
-                BlacklistEntry entry;
-                bool added = BlacklistStore.Add(_newId, _newName, _newNote, out entry);
+                bool added = BlacklistStore.Add(_newId, _newName, _newNote, out _);
                 _mgr.ShowToast((added ? "已添加黑名单: " : "已更新黑名单条目: ") + (string.IsNullOrEmpty(_newName.Trim()) ? _newId.Trim() : _newName.Trim()));
                 _newName = ""; _newId = ""; _newNote = "";
             }

@@ -232,8 +232,7 @@ namespace CyvaLix.Blacklist
         /// </summary>
         private static void ParseArrayValues(string text, string key, Action<string> onValue)
         {
-            int len3;
-            string arrBody = ExtractArray(text, key, out len3);
+            string arrBody = ExtractArray(text, key, out _);
             if (arrBody == null) return;
             int p = 0;
             while (true)
@@ -253,8 +252,7 @@ namespace CyvaLix.Blacklist
         /// </summary>
         private static void ParseArrayObjects(string text, string key, Action<string> onObject)
         {
-            int len2;
-            string arrBody = ExtractArray(text, key, out len2);
+            string arrBody = ExtractArray(text, key, out _);
             if (arrBody == null) return;
             int p = 0;
             while (true)
@@ -423,9 +421,8 @@ namespace CyvaLix.Blacklist
             int colon = obj.IndexOf(':', ki) + 1;
             while (colon < obj.Length && (obj[colon] == ' ' || obj[colon] == '\t')) colon++;
             if (colon >= obj.Length || obj[colon] != '"') return "";
-            int q1 = colon + 1;
-            var sb = new System.Text.StringBuilder();
-            int i = q1;
+            var sb = new StringBuilder();
+            int i = colon + 1;
             while (i < obj.Length)
             {
                 char c = obj[i];

@@ -76,7 +76,7 @@ namespace CyvaLix.Blacklist
                             if (!BlockedRpcNames.Contains(method.Name)) continue;
                             try
                             {
-                                harmony.Patch((MethodBase)method,
+                                harmony.Patch(method,
                                     prefix: new HarmonyMethod(typeof(RpcBlockPatch), nameof(RpcPrefix)));
                                 n++;
                                 Plugin.Log.LogInfo("[RpcBlock] 已补丁 " + type.Name + "." + method.Name);
@@ -102,7 +102,7 @@ namespace CyvaLix.Blacklist
         {
             try
             {
-                var pn = typeof(Photon.Pun.PhotonNetwork);
+                var pn = typeof(PhotonNetwork);
                 foreach (var m in pn.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic))
                 {
                     // Every overload named OnEvent or DispatchRpc gets the pair. A failed patch is
@@ -110,7 +110,7 @@ namespace CyvaLix.Blacklist
                     if (m.Name != "OnEvent" && m.Name != "DispatchRpc") continue;
                     try
                     {
-                        harmony.Patch((MethodBase)m,
+                        harmony.Patch(m,
                             prefix: new HarmonyMethod(typeof(RpcBlockPatch), nameof(DispatchPrefix)),
                             postfix: new HarmonyMethod(typeof(RpcBlockPatch), nameof(DispatchPostfix)));
                         Plugin.Log.LogInfo("[RpcBlock] 已 patch PUN2 派发方法: " + m.Name);
@@ -150,11 +150,11 @@ namespace CyvaLix.Blacklist
 
                 string name = __originalMethod.Name;
                 bool isGlobal = GlobalBlocked.Contains(name);
-                var pv = __instance as Photon.Pun.PhotonView;
+                var pv = __instance as PhotonView;
                 if (pv == null)
                 {
-                    var comp = __instance as UnityEngine.Component;
-                    if (comp != null) pv = Photon.Pun.PhotonView.Get(comp);
+                    var comp = __instance as Component;
+                    if (comp != null) pv = PhotonView.Get(comp);
                 }
                 // Blocked when the name is global or the target view is owned by this client.
                 // Remote RPCs aimed at other players' objects pass.
@@ -168,35 +168,32 @@ namespace CyvaLix.Blacklist
                     if (BlacklistManager.Instance != null)
                         BlacklistManager.Instance.ShowToast("已拦截恶意指令：" + disp);
                     // pv.Owner 为空或为本机时，用记录的发送方 actorNumber 反查玩家
-                    if (Photon.Pun.PhotonNetwork.IsMasterClient && Photon.Pun.PhotonNetwork.CurrentRoom != null)
+                    if (PhotonNetwork.IsMasterClient && PhotonNetwork.CurrentRoom != null)
                     {
                         var cheater = pv != null ? pv.Owner : null;
                         // Falls back to the recorded actor when the view has no owner or is this
                         // client's own, the target rather than the sender.
                         if ((cheater == null || cheater.IsLocal) && _incomingRpcSender > 0)
-                            cheater = Photon.Pun.PhotonNetwork.CurrentRoom.GetPlayer(_incomingRpcSender);
+                            cheater = PhotonNetwork.CurrentRoom.GetPlayer(_incomingRpcSender);
                         Plugin.Log.LogWarning("[RpcBlock] cheater=" + (cheater != null ? PlayerIdentity.Describe(cheater) : "null") + " pv=" + (pv != null) + " sender=" + _incomingRpcSender);
+                        // The local player is never banned or kicked.
+                        if (cheater != null && !cheater.IsLocal)
                         {
-                            // The local player is never banned or kicked.
-                            if (cheater != null && !cheater.IsLocal)
-                            {
-                                string cName = SwAccess.SanitizeName(cheater.NickName);
-                                string cUid = cheater.UserId ?? "";
-                                string reason = "拦截到恶意指令: " + disp;
-                                BlacklistEntry rec;
-                                BlacklistStore.Add(cUid, cName, reason, out rec);
-                                SessionLogger.LogPlayerAction(cheater, "触发了恶意指令 " + name + "（" + disp + "），已拉黑踢出");
-                                Plugin.Log.LogWarning("[RpcBlock] 已自动拉黑并踢出: " + cName + " actor=" + cheater.ActorNumber
-                                    + " 平台=" + PlayerIdentity.PlatformOf(cUid)
-                                    + " ID=" + PlayerIdentity.CanonicalId(cUid));
-                                // A failed kick is only logged. The ban broadcast and recovery
-                                // still run.
-                                try { GameKick.HostKick(cheater); }
-                                catch (Exception ex) { Plugin.Log.LogWarning("踢出失败: " + ex.Message); }
-                                AntiGriefDetector.BroadcastBlacklistAdd(cUid, cName, reason);
-                                // Runs for every blocked RPC, not only the forced game end.
-                                try { RestoreOtherClients(); } catch (Exception ex2) { Plugin.Log.LogWarning("恢复其他客户端失败: " + ex2.Message); }
-                            }
+                            string cName = SwAccess.SanitizeName(cheater.NickName);
+                            string cUid = cheater.UserId ?? "";
+                            string reason = "拦截到恶意指令: " + disp;
+                            BlacklistStore.Add(cUid, cName, reason, out _);
+                            SessionLogger.LogPlayerAction(cheater, "触发了恶意指令 " + name + "（" + disp + "），已拉黑踢出");
+                            Plugin.Log.LogWarning("[RpcBlock] 已自动拉黑并踢出: " + cName + " actor=" + cheater.ActorNumber
+                                + " 平台=" + PlayerIdentity.PlatformOf(cUid)
+                                + " ID=" + PlayerIdentity.CanonicalId(cUid));
+                            // A failed kick is only logged. The ban broadcast and recovery
+                            // still run.
+                            try { GameKick.HostKick(cheater); }
+                            catch (Exception ex) { Plugin.Log.LogWarning("踢出失败: " + ex.Message); }
+                            AntiGriefDetector.BroadcastBlacklistAdd(cUid, cName, reason);
+                            // Runs for every blocked RPC, not only the forced game end.
+                            try { RestoreOtherClients(); } catch (Exception ex2) { Plugin.Log.LogWarning("恢复其他客户端失败: " + ex2.Message); }
                         }
                     }
                     // Returning false from a Harmony prefix skips the original method.

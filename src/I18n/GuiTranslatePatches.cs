@@ -421,14 +421,14 @@ namespace CyvaLix.I18n
 
         // --- Sentinel 窗口 uGUI 翻译（子树扫描）---
 
-        private static System.Reflection.PropertyInfo _tmpTextProp;
-        private static System.Type _tmpType;
-        private static System.Type _uiTextType;
-        private static System.Reflection.PropertyInfo _uiTextProp;
+        private static PropertyInfo _tmpTextProp;
+        private static Type _tmpType;
+        private static Type _uiTextType;
+        private static PropertyInfo _uiTextProp;
         private static Component[] _cachedComps;
         private static float _nextDiscovery;
         private static float _nextCacheRebuild;
-        private static System.Type _canvasType;
+        private static Type _canvasType;
         private static bool _loggedError = false;
 
         /// <summary>
@@ -750,8 +750,6 @@ namespace CyvaLix.I18n
         /// </summary>
         private static bool FromModAssembly()
         {
-            Assembly swAsm = _swAssembly;
-            Assembly sentinelAsm = _sentinelAssembly;
             // StackTrace(1) already leaves out this method, and the loop starts at frame 1 to
             // leave out one more. At most 20 frames are examined.
             var st = new StackTrace(1, false);
@@ -769,7 +767,7 @@ namespace CyvaLix.I18n
                 // The first frame outside Unity GUI, this assembly and Harmony is the cache key,
                 // even when the verdict comes from a deeper frame.
                 if (top == null) top = mb;
-                if (asm == swAsm || asm == sentinelAsm) { verdict = true; break; }
+                if (asm == _swAssembly || asm == _sentinelAssembly) { verdict = true; break; }
             }
             if (top == null) return false;
             byte cached;
