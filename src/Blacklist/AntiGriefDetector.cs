@@ -115,12 +115,12 @@ namespace CyvaLix.Blacklist
             public void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged) { }
             public void OnMasterClientSwitched(Photon.Realtime.Player newMasterClient) { }
             public void OnJoinedRoom() { try { AntiGriefDetector.MarkSelfAsModded(); } catch { } }
-            public  void OnCreateRoomFailed(short returnCode, string message) { }
-            public  void OnJoinRoomFailed(short returnCode, string message) { }
-            public  void OnJoinRandomFailed(short returnCode, string message) { }
-            public  void OnCreatedRoom() { }
-            public  void OnLeftRoom() { }
-            public  void OnFriendListUpdate(List<FriendInfo> friendList) { }
+            public void OnCreateRoomFailed(short returnCode, string message) { }
+            public void OnJoinRoomFailed(short returnCode, string message) { }
+            public void OnJoinRandomFailed(short returnCode, string message) { }
+            public void OnCreatedRoom() { }
+            public void OnLeftRoom() { }
+            public void OnFriendListUpdate(List<FriendInfo> friendList) { }
             // 拉黑属性在 OnEvent 中处理（需要知道属性由谁设置）
             public void OnPlayerPropertiesUpdate(Photon.Realtime.Player target, Hashtable changedProps) { }
         }
@@ -223,18 +223,18 @@ namespace CyvaLix.Blacklist
         }
 
         private static void HandleCheater(Photon.Realtime.Player sender, string reason, string rpcName) {
-            string fn = SwAccess.SanitizeName(sender.NickName);
+            string nick = SwAccess.SanitizeName(sender.NickName);
             string uid = sender.UserId ?? "";
-            Plugin.Log.LogWarning("[恶意RPC] 检测到 " + fn + " (actor " + sender.ActorNumber + ") 发送 " + rpcName + " —— " + reason);
+            Plugin.Log.LogWarning("[恶意RPC] 检测到 " + nick + " (actor " + sender.ActorNumber + ") 发送 " + rpcName + " —— " + reason);
             // The entry is stored before the kick is tried, so it is kept even if the kick throws.
-            BlacklistStore.Add(uid, fn, reason, out _);
-            try { SwAccess.EvidenceLine("[" + rpcName + "] " + reason + " — " + fn); } catch { }
-            if (BlacklistManager.Instance != null) BlacklistManager.Instance.ShowToast("检测到恶意玩家 " + fn + "（" + reason + "），已自动拉黑");
+            BlacklistStore.Add(uid, nick, reason, out _);
+            try { SwAccess.EvidenceLine("[" + rpcName + "] " + reason + " — " + nick); } catch { }
+            if (BlacklistManager.Instance != null) BlacklistManager.Instance.ShowToast("检测到恶意玩家 " + nick + "（" + reason + "），已自动拉黑");
             // As a guest the sender is only blacklisted locally; kicking and broadcasting need
             // master rights.
             if (PhotonNetwork.IsMasterClient) {
                 try { GameKick.HostKick(sender); } catch (Exception e) { Plugin.Log.LogWarning("自动踢出失败: " + e.Message); }
-                BroadcastBlacklistAdd(uid, fn, reason);   // 广播拉黑标记
+                BroadcastBlacklistAdd(uid, nick, reason);   // 广播拉黑标记
             }
         }
     }

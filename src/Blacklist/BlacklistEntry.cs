@@ -8,7 +8,9 @@ namespace CyvaLix.Blacklist
     public sealed class BlacklistEntry
     {
         public string id = "";
-        public string name = "";        public string platform = "";    public string note = "";
+        public string name = "";
+        public string platform = "";
+        public string note = "";
         public string added = "";
         public BlacklistEntry() { }
         public BlacklistEntry(string id, string name, string note)

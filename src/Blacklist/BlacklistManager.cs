@@ -102,7 +102,7 @@ namespace CyvaLix.Blacklist
                 GUI.skin.textField.font = f;
                 GUI.skin.textArea.font = f;
                 SwAccess.ApplySummitWatchFonts(f);
-                SwAccess.EnsurePanelWidth(980f);
+                SwAccess.EnsurePanelWidth(SwAccess.PanelMinWidth);
             }
             catch (Exception ex)
             {

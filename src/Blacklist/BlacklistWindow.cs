@@ -347,7 +347,7 @@ namespace CyvaLix.Blacklist
         {
             string myUid = (Photon.Pun.PhotonNetwork.InRoom && Photon.Pun.PhotonNetwork.LocalPlayer != null)
                 ? Photon.Pun.PhotonNetwork.LocalPlayer.UserId ?? "" : "";
-            bool isAdmin = NetworkBlacklist.IsLocalAdmin(myUid);
+            bool isAdmin = NetworkBlacklist.IsAdmin(myUid);
 
             GUILayout.BeginHorizontal();
             ConfigToggle(BlacklistConfig.EnableNetwork, "启用网络黑名单", 150);

@@ -366,7 +366,7 @@ namespace CyvaLix.Blacklist
         }
 
         /// <summary>SteamID 是否为云端管理员（大小写不敏感）。</summary>
-        public static bool IsLocalAdmin(string steamId)
+        public static bool IsAdmin(string steamId)
         {
             if (string.IsNullOrEmpty(steamId)) return false;
             // Unlike the ban checks, this does not depend on IsEnabled. Only the query is trimmed.

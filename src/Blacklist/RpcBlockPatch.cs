@@ -255,7 +255,7 @@ namespace CyvaLix.Blacklist
                 // Every zero-parameter method with one of these names is invoked, not just the
                 // first found. Each call fails independently.
                 string[] closeNames = new string[] { "Close", "Skip", "Cancel", "ReturnToAirport",
-            "ReturnToLoop", "ForceClose", "Hide", "ExitEndScreen" };
+                    "ReturnToLoop", "ForceClose", "Hide", "ExitEndScreen" };
                 foreach (string m in closeNames)
                 {
                     var mtd = t.GetMethod(m, AccessTools.all);

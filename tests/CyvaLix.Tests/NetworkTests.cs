@@ -90,7 +90,7 @@ namespace CyvaLix.Tests
                 Assert.Equal("", entries[1].name);
                 Assert.Equal(new[] { 3, -2, 0 }, NetworkBlacklist.Pardons.Select(p => p.strikes));
                 Assert.Equal("", NetworkBlacklist.Pardons[1].until);
-                Assert.True(NetworkBlacklist.IsLocalAdmin("admin1"));
+                Assert.True(NetworkBlacklist.IsAdmin("admin1"));
                 CultureInfo culture = CultureInfo.CurrentCulture;
                 CultureInfo.CurrentCulture = new CultureInfo("th-TH");
                 try { Assert.False(NetworkBlacklist.IsNetworkBanned(Banned)); }
