@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
 using ExitGames.Client.Photon;
-using HarmonyLib;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace CyvaLix.Blacklist
 {

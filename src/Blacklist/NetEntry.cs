@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace CyvaLix.Blacklist
 {
     // ================= 网络黑名单条目 =================
