@@ -33,7 +33,7 @@ namespace CyvaLix.Blacklist
         private string _toast = "";
         private double _toastUntil;
         private float _nextFontApply;
-        private int _diagGui, _updateErrors;
+        private int _drawErrors, _updateErrors;
         private static int _fontErrors;
 
         private void Awake()
@@ -127,7 +127,7 @@ namespace CyvaLix.Blacklist
             }
             catch (Exception ex)
             {
-                if (_diagGui++ < 20) Plugin.Log.LogError("黑名单窗口绘制异常: " + ex);
+                if (_drawErrors++ < 20) Plugin.Log.LogError("黑名单窗口绘制异常: " + ex);
             }
         }
 
